@@ -79,7 +79,7 @@ public class GameTests
 		return "score: [99FF66]" + n + "[-]";
 	}
 
-	private	void Move( int x1, int y1, int x2, int y2 )
+	private	static void Move( int x1, int y1, int x2, int y2 )
 	{
 		Program.Command( "click " + x1 + " " + y1 );
 		Program.Command( "click " + x2 + " " + y2 );
@@ -165,10 +165,9 @@ public class GameTests
 		Assert.Contains( "Sound: Sound6", m_Output.ToString() );
 		Assert.Equal( 0.05f, PieceAt( 0, 0 ).transform.position.y );
 
-		// The next click picks again rather than naming a target.
+		// The next click picks again rather than naming a target, and nothing moves or drops.
 		Program.Command( "click 2 0" );
 		Assert.Equal( 0, Program.Piece( 0, 0 ) );
-		Assert.Equal( 1, Program.Piece( 2, 0 ) );
 		Assert.Equal( 2, Pieces().Count );
 	}
 

@@ -104,14 +104,9 @@ namespace UnityEngine
 			return s_dicPrefs;
 		}
 
-		private static void Set( string strKey, string strValue )
+		private static void Save()
 		{
-			if ( strValue == null ) {
-				Prefs().Remove( strKey );
-			} else {
-				Prefs()[strKey] = strValue;
-			}
-			File.WriteAllLines( FILE_NAME, s_dicPrefs.Select( pair => pair.Key + "\t" + pair.Value ) );
+			File.WriteAllLines( FILE_NAME, Prefs().Select( pair => pair.Key + "\t" + pair.Value ) );
 		}
 
 		public static int GetInt( string strKey, int nDefault = 0 )
@@ -123,7 +118,8 @@ namespace UnityEngine
 
 		public static void SetInt( string strKey, int nValue )
 		{
-			Set( strKey, nValue.ToString() );
+			Prefs()[strKey] = nValue.ToString();
+			Save();
 		}
 
 		public static string GetString( string strKey, string strDefault = "" )
@@ -134,18 +130,20 @@ namespace UnityEngine
 
 		public static void SetString( string strKey, string strValue )
 		{
-			Set( strKey, strValue ?? string.Empty );
+			Prefs()[strKey] = strValue;
+			Save();
 		}
 
 		public static void DeleteKey( string strKey )
 		{
-			Set( strKey, null );
+			Prefs().Remove( strKey );
+			Save();
 		}
 
 		public static void DeleteAll()
 		{
 			Prefs().Clear();
-			Set( string.Empty, null );
+			Save();
 		}
 	}
 
