@@ -387,7 +387,7 @@ public class PrimitiveMain : MonoBehaviour
 							m_pSelectedChess.StartMove();
 							
 							// Check Same Object
-							int		nPos1 = (int)(info.x + (info.y * CELL_WIDTH));
+							int		nPos1 = info.x + (info.y * CELL_WIDTH);
 							int		nPos2 = (int)(start.x + (start.y * CELL_WIDTH));
 							m_arrWaitForCheck.Add( nPos1 );
 							m_arrWaitForCheck.Add( nPos2 );
@@ -739,10 +739,7 @@ public class PrimitiveMain : MonoBehaviour
 				if ( IsInPanel( cx, cy ) ) {
 					if ( m_arrChessCellInfo[cx, cy].eType == eType ) {
 						if ( m_visitedCheck[cx, cy] == false ) {
-							Vector2    pos;
-							pos   = new Vector2();
-							pos.x = cx;
-							pos.y = cy;
+							Vector2    pos = new Vector2( cx, cy );
 							
 							queue.Enqueue( pos );
 							m_visitedCheck[cx, cy] = true;
@@ -831,14 +828,12 @@ public class PrimitiveMain : MonoBehaviour
 		for ( int i = 0; i < CELL_WIDTH; i++ ) {
 			for ( int j = 0; j < CELL_HEIGHT; j++ ) {
 				tagChessCellInfo info = m_arrChessCellInfo[i, j];
-				int		n2 = (int)info.eType;
-				strChessCell += n2 + "_";
+				strChessCell += (int)info.eType + "_";
 			}
 		 }
 		String strChessPrepare = string.Empty;
 		for ( int i = 0; i < m_arrNextChess.Count; i++ ) {
-			int		n2 = m_arrNextChess[i];
-			strChessPrepare += n2 + "_";
+			strChessPrepare += m_arrNextChess[i] + "_";
 		}
 	
 		PlayerPrefs.SetString( "ChessTable", strChessCell );
