@@ -514,8 +514,8 @@ public class PrimitiveMain : MonoBehaviour
 				Chess.EChessType eType = info.eType;
 				
 				for ( int j = 0; j < result.Count; j++ ) {
-					Vector2 pos2 = result[j];
-					int pos = (int)pos2.x + (int)(pos2.y * CELL_WIDTH);
+					Vector2 cellPos = result[j];
+					int pos = (int)cellPos.x + (int)(cellPos.y * CELL_WIDTH);
 					
 					RemoveChess( pos );
 				}
@@ -875,10 +875,10 @@ public class PrimitiveMain : MonoBehaviour
 					if ( index != -1 ) {
 						String strTemp = strChessTable.Substring( n, index - n );
 						
-						int	n4 = Convert.ToInt32( strTemp );
+						int	nType = Convert.ToInt32( strTemp );
 						// Only values 0..8 place a piece. Anything else leaves the cell empty.
-						if ( n4 >= 0 && n4 < 9 ) {
-							AddChess( (Chess.EChessType)n4, x + y * CELL_WIDTH );
+						if ( nType >= 0 && nType < 9 ) {
+							AddChess( (Chess.EChessType)nType, x + y * CELL_WIDTH );
 						}						
 						n = index + 1;				
 					} else {
@@ -897,9 +897,9 @@ public class PrimitiveMain : MonoBehaviour
 			while ( nIndexPrepare > 0 && nPrepareCount < nPrepareMax ) {
 				String strTemp = strChessPrepare.Substring( n, nIndexPrepare - n );
 
-				int	n4 = Convert.ToInt32( strTemp );
-				if ( n4 >= 0 && n4 < 9 ) {
-					m_arrNextChess.Add( n4 );										
+				int	nType = Convert.ToInt32( strTemp );
+				if ( nType >= 0 && nType < 9 ) {
+					m_arrNextChess.Add( nType );										
 				}				
 				
 				n = nIndexPrepare + 1;				
